@@ -476,6 +476,7 @@ public partial class KRA_KraVerification : System.Web.UI.Page, System.Web.Sessio
         if (kraLogXmlDocInfo.Exists)
         {
             FileInfo[] paritalFileArr = kraLogXmlDocInfo.GetFiles();
+            Array.Sort(paritalFileArr, (x, y) => String.CompareOrdinal(x.Name, y.Name));
             foreach (FileInfo file in paritalFileArr)
             {
 
