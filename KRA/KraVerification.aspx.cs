@@ -704,6 +704,7 @@ public partial class KRA_KraVerification : System.Web.UI.Page, System.Web.Sessio
                 DirectoryInfo kraLoggDocFolderPath = new DirectoryInfo(Server.MapPath("../KRA/KRALog/Documents/" + OriginalFilesDetail[i, 0].ToString().Split('~')[0]));
                 if (kraLoggDocFolderPath.Exists)
                 {
+                    File.Delete(Server.MapPath("../KRA/KRALog/Documents/" + NameOfFile));
                     File.Move(Server.MapPath(xmlPath + "/" + NameOfFile), Server.MapPath("../KRA/KRALog/Documents/" + NameOfFile));
                 }
                 else

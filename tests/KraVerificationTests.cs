@@ -224,12 +224,15 @@ public class KraVerificationTests : IDisposable
         string app = "VI" + Run;
         WriteRecord(app, "F", "2020-07-01", "I", "1", "0");
         WriteDocuments(app, "F", "pan.pdf", "address.pdf");
+        string logDocs = Path.Combine(Root, "KRA", "KRALog", "Documents", app);
+        Directory.CreateDirectory(logDocs);
+        File.WriteAllText(Path.Combine(logDocs, "pan.pdf"), "earlier scan");
         var session = SignedIn();
         Assert.Equal("T", session.Callback($"SingleFormVerify~{app}~{Company}~I").GetProperty("props").GetProperty("cpAfterVerify").GetString());
         Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM tbl_KRA_Record WHERE ApplicationNo = @p", app));
         Assert.Equal(2L, Scalar("SELECT COUNT(*) FROM tbl_KRA_AttachDoc WHERE FormNo = @p", "F" + app));
         Assert.True(File.Exists(Path.Combine(Root, "Documents", app, "pan.pdf")));
-        Assert.True(File.Exists(Path.Combine(Root, "KRA", "KRALog", "Documents", app, "address.pdf")));
+        Assert.True(File.Exists(Path.Combine(logDocs, "address.pdf")) && File.ReadAllText(Path.Combine(logDocs, "pan.pdf")) == "scan");
         Assert.False(File.Exists(Path.Combine(KraDoc, app, "pan.pdf")));
         Assert.True(Moved($"KRA_{app}_{Company}_F_Verifying.xml") && Moved($"KRADocRecords_{app}_{Company}_F"));
         Assert.DoesNotContain(">" + app + "<", Html(session.Callback("ShowData~SingleVerification")));
