@@ -143,7 +143,7 @@ public partial class KRA_KraVerification : System.Web.UI.Page, System.Web.Sessio
     {
         if (System.Web.HttpContext.Current.Session["userid"] == null)
         {
-            this.Page.ClientScript.RegisterStartupScript(this.GetType(), "SighOff", "<script>SignOff();</script>");
+            this.Page.ClientScript.RegisterStartupScript(this.GetType(), "SignOff", "<script>SignOff();</script>");
         }
         this.Page.ClientScript.RegisterStartupScript(this.GetType(), "heightL", "<script>height();</script>"); // adjust height
         if (!IsPostBack)
@@ -287,10 +287,10 @@ public partial class KRA_KraVerification : System.Web.UI.Page, System.Web.Sessio
         }
         return ClientCat;
     }
-    protected string GetPartnerDocVerify(string clienttCat, string verifyPartnerDoc)
+    protected string GetPartnerDocVerify(string clientCat, string verifyPartnerDoc)
     {
         string PartnerDocVerify = String.Empty;
-        if (clienttCat.Trim() == "N")
+        if (clientCat.Trim() == "N")
         {
             if (verifyPartnerDoc == "1")
             {
@@ -472,12 +472,12 @@ public partial class KRA_KraVerification : System.Web.UI.Page, System.Web.Sessio
     protected string GetXmlFileName(string WhichCallBy, string fileIdentifier, string verifyType)
     {
         string SelfFileName = String.Empty;
-        DirectoryInfo kraLogXmlDocInfo = new DirectoryInfo(Server.MapPath(xmlPath));
-        if (kraLogXmlDocInfo.Exists)
+        DirectoryInfo kraXmlDocInfo = new DirectoryInfo(Server.MapPath(xmlPath));
+        if (kraXmlDocInfo.Exists)
         {
-            FileInfo[] paritalFileArr = kraLogXmlDocInfo.GetFiles();
-            Array.Sort(paritalFileArr, (x, y) => String.CompareOrdinal(x.Name, y.Name));
-            foreach (FileInfo file in paritalFileArr)
+            FileInfo[] fileArr = kraXmlDocInfo.GetFiles();
+            Array.Sort(fileArr, (x, y) => String.CompareOrdinal(x.Name, y.Name));
+            foreach (FileInfo file in fileArr)
             {
 
                 if (WhichCallBy == "Main")
@@ -701,15 +701,15 @@ public partial class KRA_KraVerification : System.Web.UI.Page, System.Web.Sessio
 
 
                 //MOVE KRA DOCS FOLDER
-                DirectoryInfo kraLoggDocFolderPath = new DirectoryInfo(Server.MapPath("../KRA/KRALog/Documents/" + OriginalFilesDetail[i, 0].ToString().Split('~')[0]));
-                if (kraLoggDocFolderPath.Exists)
+                DirectoryInfo kraLogDocFolderPath = new DirectoryInfo(Server.MapPath("../KRA/KRALog/Documents/" + OriginalFilesDetail[i, 0].ToString().Split('~')[0]));
+                if (kraLogDocFolderPath.Exists)
                 {
                     File.Delete(Server.MapPath("../KRA/KRALog/Documents/" + NameOfFile));
                     File.Move(Server.MapPath(xmlPath + "/" + NameOfFile), Server.MapPath("../KRA/KRALog/Documents/" + NameOfFile));
                 }
                 else
                 {
-                    kraLoggDocFolderPath.Create();
+                    kraLogDocFolderPath.Create();
                     File.Move(Server.MapPath(xmlPath + "/" + NameOfFile), Server.MapPath("../KRA/KRALog/Documents/" + NameOfFile));
                 }
             }
