@@ -315,19 +315,19 @@ public partial class KRA_KraVerification : System.Web.UI.Page, System.Web.Sessio
 
         if (ClientCat.Trim() == "I")
         {
-            if (MatchStat.Trim().ToString() == "Matched" || MatchStat.Trim().ToString() == "Single")
+            if (MatchStat.Trim() == "Matched" || MatchStat.Trim() == "Single")
             {
-                if (DocVerified.Trim().ToString() == "1")
+                if (DocVerified.Trim() == "1")
                 {
                     VerifyStatus = "Verify";
                 }
                 else
                 {
-                    if (MatchStat.Trim().ToString() == "Single")
+                    if (MatchStat.Trim() == "Single")
                     {
                         VerifyStatus = "<a href=\"javascript:void(0);\" class='tip' style=\"color:#BF6A15\">" + "Not Verify" + "<span>Check If Documents Is Verified.</span></a>";
                     }
-                    else if (MatchStat.Trim().ToString() == "Matched")
+                    else if (MatchStat.Trim() == "Matched")
                     {
                         VerifyStatus = "<a href=\"javascript:void(0);\" class='tip' style=\"color:#BF6A15\">" + "Not Verify" + "<span>Check If Documents Is Verified.</span></a>";
                     }
@@ -335,7 +335,7 @@ public partial class KRA_KraVerification : System.Web.UI.Page, System.Web.Sessio
             }
             else
             {
-                if (MatchStat.Trim().ToString() == "UnMatched" && DocVerified.Trim().ToString() == "1")
+                if (MatchStat.Trim() == "UnMatched" && DocVerified.Trim() == "1")
                 {
                     VerifyStatus = "<a href=\"javascript:void(0);\" class='tip' style=\"color:#BF6A15\">" + "Not Verify" + "<span>Entered Data Not Matched.</span></a>";
                 }
@@ -349,35 +349,35 @@ public partial class KRA_KraVerification : System.Web.UI.Page, System.Web.Sessio
         #region NON-INDIVIDUAL CLIENT
         else
         {
-            if (MatchStat.Trim().ToString() == "Matched" || MatchStat.Trim().ToString() == "Single")
+            if (MatchStat.Trim() == "Matched" || MatchStat.Trim() == "Single")
             {
-                if (DocVerified.Trim().ToString() == "1" && DocVerifiedContactPerson.Trim().ToString() == "1")
+                if (DocVerified.Trim() == "1" && DocVerifiedContactPerson.Trim() == "1")
                 {
                     VerifyStatus = "Verify";
                 }
                 else
                 {
-                    if (MatchStat.Trim().ToString() == "Single" && DocVerified.Trim().ToString() == "1" && DocVerifiedContactPerson.Trim().ToString() != "1")
+                    if (MatchStat.Trim() == "Single" && DocVerified.Trim() == "1" && DocVerifiedContactPerson.Trim() != "1")
                     {
                         VerifyStatus = "<a href=\"javascript:void(0);\" class='tip' style=\"color:#BF6A15\">" + "Not Verify" + "<span>Check If Partner Documents Is Verified.</span></a>";
                     }
-                    else if (MatchStat.Trim().ToString() == "Single" && DocVerified.Trim().ToString() != "1" && DocVerifiedContactPerson.Trim().ToString() == "1")
+                    else if (MatchStat.Trim() == "Single" && DocVerified.Trim() != "1" && DocVerifiedContactPerson.Trim() == "1")
                     {
                         VerifyStatus = "<a href=\"javascript:void(0);\" class='tip' style=\"color:#BF6A15\">" + "Not Verify" + "<span>Check If Documents Is Verified.</span></a>";
                     }
-                    else if (MatchStat.Trim().ToString() == "Single" && DocVerified.Trim().ToString() != "1" && DocVerifiedContactPerson.Trim().ToString() != "1")
+                    else if (MatchStat.Trim() == "Single" && DocVerified.Trim() != "1" && DocVerifiedContactPerson.Trim() != "1")
                     {
                         VerifyStatus = "<a href=\"javascript:void(0);\" class='tip' style=\"color:#BF6A15\">" + "Not Verify" + "<span>Check If Documents And Partner Documents Is Verified.</span></a>";
                     }
-                    else if (MatchStat.Trim().ToString() == "Matched" && DocVerified.Trim().ToString() == "1" && DocVerifiedContactPerson.Trim().ToString() != "1")
+                    else if (MatchStat.Trim() == "Matched" && DocVerified.Trim() == "1" && DocVerifiedContactPerson.Trim() != "1")
                     {
                         VerifyStatus = "<a href=\"javascript:void(0);\" class='tip' style=\"color:#BF6A15\">" + "Not Verify" + "<span>Check If Partner Documents Is Verified.</span></a>";
                     }
-                    else if (MatchStat.Trim().ToString() == "Matched" && DocVerified.Trim().ToString() != "1" && DocVerifiedContactPerson.Trim().ToString() == "1")
+                    else if (MatchStat.Trim() == "Matched" && DocVerified.Trim() != "1" && DocVerifiedContactPerson.Trim() == "1")
                     {
                         VerifyStatus = "<a href=\"javascript:void(0);\" class='tip' style=\"color:#BF6A15\">" + "Not Verify" + "<span>Check If Documents Is Verified.</span></a>";
                     }
-                    else if (MatchStat.Trim().ToString() == "Matched" && DocVerified.Trim().ToString() != "1" && DocVerifiedContactPerson.Trim().ToString() != "1")
+                    else if (MatchStat.Trim() == "Matched" && DocVerified.Trim() != "1" && DocVerifiedContactPerson.Trim() != "1")
                     {
                         VerifyStatus = "<a href=\"javascript:void(0);\" class='tip' style=\"color:#BF6A15\">" + "Not Verify" + "<span>Check If Documents And Partner Documents Is Verified.</span></a>";
                     }
@@ -385,15 +385,15 @@ public partial class KRA_KraVerification : System.Web.UI.Page, System.Web.Sessio
             }
             else
             {
-                if (MatchStat.Trim().ToString() == "UnMatched" && DocVerified.Trim().ToString() == "1" && DocVerifiedContactPerson.Trim().ToString() != "1")
+                if (MatchStat.Trim() == "UnMatched" && DocVerified.Trim() == "1" && DocVerifiedContactPerson.Trim() != "1")
                 {
                     VerifyStatus = "<a href=\"javascript:void(0);\" class='tip' style=\"color:#BF6A15\">" + "Not Verify" + "<span>Entered Data Not Matched And Check If Partner Documents Is Verified.</span></a>";
                 }
-                else if (MatchStat.Trim().ToString() == "UnMatched" && DocVerified.Trim().ToString() != "1" && DocVerifiedContactPerson.Trim().ToString() == "1")
+                else if (MatchStat.Trim() == "UnMatched" && DocVerified.Trim() != "1" && DocVerifiedContactPerson.Trim() == "1")
                 {
                     VerifyStatus = "<a href=\"javascript:void(0);\" class='tip' style=\"color:#BF6A15\">" + "Not Verify" + "<span>Entered Data Not Matched And Check If Documents Is Verified.</span></a>";
                 }
-                else if (MatchStat.Trim().ToString() == "UnMatched" && DocVerified.Trim().ToString() == "1" && DocVerifiedContactPerson.Trim().ToString() == "1")
+                else if (MatchStat.Trim() == "UnMatched" && DocVerified.Trim() == "1" && DocVerifiedContactPerson.Trim() == "1")
                 {
                     VerifyStatus = "<a href=\"javascript:void(0);\" class='tip' style=\"color:#BF6A15\">" + "Not Verify" + "<span>Entered Data Not Matched.</span></a>";
                 }
@@ -539,7 +539,7 @@ public partial class KRA_KraVerification : System.Web.UI.Page, System.Web.Sessio
             oGenericXML = new BusinessLogicLayer.GenericXML();
             String[,] KRAProfileDetail = oGenericXML.XmlMethods(BusinessLogicLayer.GenericXML.XWhichMethod.GetXmlData, xmlPath + "/", SelfFileName, "NewDataSet/KRA", null, -1, 4);
 
-            String FormNumber = KRAProfileDetail[0, 0].ToString();
+            String FormNumber = KRAProfileDetail[0, 0];
 
             String[,] DocumentLedgarCompleted = oGenericXML.XmlMethods(BusinessLogicLayer.GenericXML.XWhichMethod.GetXmlData, xmlPath + "/", SelfFileName, "NewDataSet/KRA", null, -1, 77);
 
@@ -550,14 +550,14 @@ public partial class KRA_KraVerification : System.Web.UI.Page, System.Web.Sessio
             bool FileSaveToPayG = false;
             if (clientType.Trim() == "I")
             {
-                if (DocumentLedgarCompleted[0, 0].ToString() == "1")
+                if (DocumentLedgarCompleted[0, 0] == "1")
                 {
                     FileSaveToPayG = true;
                 }
             }
             else if (clientType.Trim() == "N")
             {
-                if (DocumentLedgarCompleted[0, 0].ToString() == "1" && DocumentPartnerLedgarCompleted[0, 0].ToString() == "1")
+                if (DocumentLedgarCompleted[0, 0] == "1" && DocumentPartnerLedgarCompleted[0, 0] == "1")
                 {
                     FileSaveToPayG = true;
                 }
@@ -684,11 +684,11 @@ public partial class KRA_KraVerification : System.Web.UI.Page, System.Web.Sessio
         String[,] OriginalFilesDetail = oGenericXML.XmlMethods(BusinessLogicLayer.GenericXML.XWhichMethod.GetXmlData, xmlPath + "/", DocXml, "NewDataSet/KRADocRecord", null, -1, 4);
         for (int i = 0; i < OriginalFilesDetail.GetLength(0); i++)
         {
-            string NameOfFile = OriginalFilesDetail[i, 0].ToString().Split('~')[1].ToString();
+            string NameOfFile = OriginalFilesDetail[i, 0].Split('~')[1];
             if (File.Exists(Server.MapPath(xmlPath + "/" + NameOfFile)))
             {
                 //STORED IN DOCUMENT FOLDER
-                DirectoryInfo docFolderPath = new DirectoryInfo(Server.MapPath("../Documents/" + OriginalFilesDetail[i, 0].ToString().Split('~')[0]));
+                DirectoryInfo docFolderPath = new DirectoryInfo(Server.MapPath("../Documents/" + OriginalFilesDetail[i, 0].Split('~')[0]));
                 if (docFolderPath.Exists)
                 {
                     File.Copy(Server.MapPath(xmlPath + "/" + NameOfFile), Server.MapPath("../Documents/" + NameOfFile), true);
@@ -701,7 +701,7 @@ public partial class KRA_KraVerification : System.Web.UI.Page, System.Web.Sessio
 
 
                 //MOVE KRA DOCS FOLDER
-                DirectoryInfo kraLogDocFolderPath = new DirectoryInfo(Server.MapPath("../KRA/KRALog/Documents/" + OriginalFilesDetail[i, 0].ToString().Split('~')[0]));
+                DirectoryInfo kraLogDocFolderPath = new DirectoryInfo(Server.MapPath("../KRA/KRALog/Documents/" + OriginalFilesDetail[i, 0].Split('~')[0]));
                 if (kraLogDocFolderPath.Exists)
                 {
                     File.Delete(Server.MapPath("../KRA/KRALog/Documents/" + NameOfFile));
