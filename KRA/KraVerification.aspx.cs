@@ -529,8 +529,7 @@ public partial class KRA_KraVerification : System.Web.UI.Page, System.Web.Sessio
         DateTo = "1900-01-01";
         Company = String.Empty;
         ParentPartnerID = Partner_MainID;
-        DataSet dsKraForAllClient = GetRecords();
-        return dsKraForAllClient;
+        return GetRecords();
     }
     protected void KraRecord_DocCheck_DataSave_DocMove_FilesBackup(string SelfFileName, string aplictn_CompID, string clientType, string EntryProfileType)
     {
